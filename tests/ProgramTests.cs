@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using Xunit;
 
@@ -9,13 +10,14 @@ namespace PrineLin.Tests
     public class ProgramTests
     {
         // The program waits for a key before it exits, so it is run as a user runs it: in a
-        // pseudo-terminal made by script, with "x" written to it as the key.
-        private static string Run(string arguments)
+        // pseudo-terminal made by script, with "x" written to it as the key. Each argument is
+        // quoted for the shell that script starts.
+        private static string Run(params string[] arguments)
         {
             string program = Path.Combine(AppContext.BaseDirectory, "PrineLin.dll");
             ProcessStartInfo info = new ProcessStartInfo("script");
             info.ArgumentList.Add("-qec");
-            info.ArgumentList.Add("dotnet '" + program + "' " + arguments);
+            info.ArgumentList.Add("dotnet '" + program + "' " + string.Join(" ", arguments.Select(argument => "'" + argument + "'")));
             info.ArgumentList.Add("/dev/null");
             info.RedirectStandardInput = true;
             info.RedirectStandardOutput = true;
@@ -42,7 +44,7 @@ namespace PrineLin.Tests
         [Fact]
         public void NoArgumentPrintsHelp()
         {
-            string output = Run("");
+            string output = Run();
             Assert.Contains("Converts any grounds and objects", output);
             Assert.Contains("CX: Center X", output);
             Assert.Contains("CY: Center Y", output);
@@ -65,7 +67,7 @@ namespace PrineLin.Tests
                 "<O C=\"11\" CX=\"0\" CY=\"0\" D=\"10\" R=\"45\" />" +
                 "</O></Z></C>");
 
-            string output = Run("'" + map + "'");
+            string output = Run(map);
 
             Assert.Contains("Done Converting.", output);
             XmlDocument converted = new XmlDocument();
@@ -87,9 +89,9 @@ namespace PrineLin.Tests
             File.WriteAllText(map, "<C><Z><S><S CX=\"1\" CY=\"2\" D=\"3\" R=\"4\" /></S></Z></C>");
             File.WriteAllText(broken, "<C><Z><S CX=\"1\" CY=\"2\" D=\"3\" R=\"4\"></Z>");
 
-            Assert.Contains("An error occurred.", Run("'" + map + "' '" + map + "'"));
-            Assert.Contains("An error occurred.", Run("'" + Path.Combine(folder, "missing.xml") + "'"));
-            Assert.Contains("An error occurred.", Run("'" + broken + "'"));
+            Assert.Contains("An error occurred.", Run(map, map));
+            Assert.Contains("An error occurred.", Run(Path.Combine(folder, "missing.xml")));
+            Assert.Contains("An error occurred.", Run(broken));
             Assert.Empty(Directory.GetFiles(folder, "*.conv.xml"));
         }
     }
