@@ -99,6 +99,12 @@ namespace PrineLin
                                 des.Attributes.Prepend(yAtt);
                                 des.Attributes.Prepend(xAtt);
                             }
+                            catch (FormatException)
+                            {
+                                // A polar attribute that is present but holds no valid number
+                                // is an error, unlike a missing one.
+                                error = true;
+                            }
                             catch (Exception e)
                             {
 
@@ -109,8 +115,12 @@ namespace PrineLin
                     {
                         // ChangeExtension replaces only the last extension, so "map.xml" is saved
                         // as "map.conv.xml" beside the input file.
-                        doc.Save(Path.ChangeExtension(args[0], "conv.xml"));
-                        Console.WriteLine("Done Converting.");
+                        // A map with an invalid number is not saved.
+                        if (!error)
+                        {
+                            doc.Save(Path.ChangeExtension(args[0], "conv.xml"));
+                            Console.WriteLine("Done Converting.");
+                        }
                     }
                     catch (Exception e)
                     {

@@ -86,10 +86,11 @@ namespace PrineLin.Tests
             string folder = TempFolder();
             string map = Path.Combine(folder, "map.xml");
             string broken = Path.Combine(folder, "broken.xml");
-            File.WriteAllText(map, "<C><Z><S><S CX=\"1\" CY=\"2\" D=\"3\" R=\"4\" /></S></Z></C>");
+            File.WriteAllText(map, "<C><Z><S><S CX=\"1\" CY=\"2\" D=\"x\" R=\"4\" /></S></Z></C>");
             File.WriteAllText(broken, "<C><Z><S CX=\"1\" CY=\"2\" D=\"3\" R=\"4\"></Z>");
 
             Assert.Contains("An error occurred.", Run(map, map));
+            Assert.Contains("An error occurred.", Run(map));
             Assert.Contains("An error occurred.", Run(Path.Combine(folder, "missing.xml")));
             Assert.Contains("An error occurred.", Run(broken));
             Assert.Empty(Directory.GetFiles(folder, "*.conv.xml"));
