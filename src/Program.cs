@@ -49,12 +49,12 @@ namespace PrineLin
                 {
                     XmlNodeList grounds = doc.GetElementsByTagName("S");
                     XmlNodeList objects = doc.GetElementsByTagName("O");
-                    List<XmlNodeList> files = new List<XmlNodeList>();
-                    files.Add(grounds);
-                    files.Add(objects);
-                    foreach (XmlNodeList file in files)
+                    List<XmlNodeList> elementLists = new List<XmlNodeList>();
+                    elementLists.Add(grounds);
+                    elementLists.Add(objects);
+                    foreach (XmlNodeList elements in elementLists)
                     {
-                        foreach (XmlNode des in file)
+                        foreach (XmlNode des in elements)
                         {
                             try
                             {
