@@ -54,17 +54,17 @@ namespace PrineLin
                     elementLists.Add(objects);
                     foreach (XmlNodeList elements in elementLists)
                     {
-                        foreach (XmlNode des in elements)
+                        foreach (XmlNode element in elements)
                         {
                             try
                             {
                                 // If any of CX, CY, D or R is missing, GetNamedItem returns null
                                 // and .Value throws. The catch below then skips the element and
                                 // leaves its attributes untouched.
-                                double cx = double.Parse(des.Attributes.GetNamedItem("CX").Value, CultureInfo.InvariantCulture);
-                                double cy = double.Parse(des.Attributes.GetNamedItem("CY").Value, CultureInfo.InvariantCulture);
-                                double distance = double.Parse(des.Attributes.GetNamedItem("D").Value, CultureInfo.InvariantCulture);
-                                double rot = double.Parse(des.Attributes.GetNamedItem("R").Value, CultureInfo.InvariantCulture);
+                                double cx = double.Parse(element.Attributes.GetNamedItem("CX").Value, CultureInfo.InvariantCulture);
+                                double cy = double.Parse(element.Attributes.GetNamedItem("CY").Value, CultureInfo.InvariantCulture);
+                                double distance = double.Parse(element.Attributes.GetNamedItem("D").Value, CultureInfo.InvariantCulture);
+                                double rot = double.Parse(element.Attributes.GetNamedItem("R").Value, CultureInfo.InvariantCulture);
                                 // Rotation is in degrees and taken as a clockwise angle from
                                 // straight up. 90 - R turns it into a standard counterclockwise
                                 // angle from the X axis. Example: CX=100, CY=100, D=50, R=0 gives
@@ -84,10 +84,10 @@ namespace PrineLin
 
                                 // The polar attributes are removed only after all four have
                                 // parsed, so an element is never left half converted.
-                                des.Attributes.RemoveNamedItem("CX");
-                                des.Attributes.RemoveNamedItem("CY");
-                                des.Attributes.RemoveNamedItem("D");
-                                des.Attributes.RemoveNamedItem("R");
+                                element.Attributes.RemoveNamedItem("CX");
+                                element.Attributes.RemoveNamedItem("CY");
+                                element.Attributes.RemoveNamedItem("D");
+                                element.Attributes.RemoveNamedItem("R");
                                 XmlAttribute xAtt = doc.CreateAttribute("X");
                                 XmlAttribute yAtt = doc.CreateAttribute("Y");
 
@@ -96,8 +96,8 @@ namespace PrineLin
 
                                 // Y is prepended before X so that X ends up as the first
                                 // attribute, followed by Y and then the original attributes.
-                                des.Attributes.Prepend(yAtt);
-                                des.Attributes.Prepend(xAtt);
+                                element.Attributes.Prepend(yAtt);
+                                element.Attributes.Prepend(xAtt);
                             }
                             catch (FormatException)
                             {
